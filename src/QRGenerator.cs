@@ -19,7 +19,7 @@ namespace QRGenerator
                 //Defaults
                 String expectedMime = "image/jpeg";
                 String extensionType = ".jpg";
-                String bitImageDepth = "24L";
+                long bitImageDepth = 24L;
                 int scaleSize = 5;
                 if (verificarSiExisteArchivo(args[0]))
                 {
@@ -38,10 +38,10 @@ namespace QRGenerator
                     if (args.Length > 2)
                         switch (args[2])
                         {
-                            case "8": bitImageDepth = "8L"; break;
-                            case "16": bitImageDepth = "16"; break;
-                            case "32": bitImageDepth = "32L"; break;
-                            default: bitImageDepth = "24L"; break;
+                            case "8": bitImageDepth = 8L; break;
+                            case "16": bitImageDepth = 16; break;
+                            case "32": bitImageDepth = 32L; break;
+                            default: bitImageDepth = 24L; break;
                         }
 
                     if (args.Length > 3)
@@ -62,7 +62,7 @@ namespace QRGenerator
                 Console.WriteLine("Error. No ingresó el parametro con la ruta del archivo.");
         }
 
-        private static void QRCode(string ruta, String expectedMime, String extensionType, String bitImageDepth, int scaleSize)
+        private static void QRCode(string ruta, String expectedMime, String extensionType, long bitImageDepth, int scaleSize)
         {
             Bitmap imgQRCode = null;
 
@@ -125,7 +125,7 @@ namespace QRGenerator
 
                 // The output keeps the input's base name with the new extension, so "factura.json"
                 // becomes "factura.jpg" in the same folder.
-                string filePath2Save = directory2save + "\\" + filename + extensionType;
+                string filePath2Save = Path.Combine(directory2save, filename + extensionType);
 
                 // Any existing file with the output name is deleted first, so each run replaces
                 // the previous image.
@@ -136,8 +136,6 @@ namespace QRGenerator
                 var encoder2 = System.Drawing.Imaging.Encoder.ColorDepth;
                 var encoderParams = new EncoderParameters(1);
 
-                // The depth is passed as the string chosen from the third argument, not as a
-                // number.
                 var tmpEncParam = new EncoderParameter(encoder2, bitImageDepth);
                 encoderParams.Param[0] = tmpEncParam;
                 // Returns null when no installed encoder has this MIME type.
