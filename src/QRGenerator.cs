@@ -47,9 +47,10 @@ namespace QRGenerator
                     if (args.Length > 3)
                     {
                         // Parsed as a float and then truncated, so "2.7" gives scale 2. Text that
-                        // is not a number throws here, outside the try in QRCode.
-                        float tmp = Convert.ToSingle(args[3]);
-                        scaleSize = (int)tmp;
+                        // is not a number keeps the default scale.
+                        float tmp;
+                        if (float.TryParse(args[3], out tmp))
+                            scaleSize = (int)tmp;
                     }
 
                     QRCode(args[0], expectedMime, extensionType, bitImageDepth, scaleSize);
@@ -65,6 +66,7 @@ namespace QRGenerator
         private static void QRCode(string ruta, String expectedMime, String extensionType, long bitImageDepth, int scaleSize)
         {
             Bitmap imgQRCode = null;
+            Bitmap imgQRConMargin = null;
 
             //Codificamos la imagen QR con el formato https://www.afip.gob.ar/fe/qr/?p=(JSON en BASE64)
             QRCodeEncoder encoder = new QRCodeEncoder();
@@ -103,14 +105,15 @@ namespace QRGenerator
                 int imgTempWidth = imgQRCode.Width + (imgMargin * 2);   //Se agrega un margin de 1/20 para cada lado.
                 int imgTempHeight = imgQRCode.Height + (imgMargin * 2); //Se agrega un margin de 1/20 para cada lado.
 
-                Bitmap imgQRConMargin = new Bitmap(imgTempWidth, imgTempHeight);
+                imgQRConMargin = new Bitmap(imgTempWidth, imgTempHeight);
 
                 //Pintar un rectángulo blanco en la imagen
                 Graphics flagGraphics = Graphics.FromImage((Image)imgQRConMargin);
                 Color flagColor = System.Drawing.Color.White;
                 // The new bitmap starts transparent, so it is filled white before the QR is drawn
                 // at the margin offset.
-                flagGraphics.FillRectangle(new SolidBrush(flagColor), 0, 0, imgTempWidth, imgTempHeight);
+                using (SolidBrush flagBrush = new SolidBrush(flagColor))
+                    flagGraphics.FillRectangle(flagBrush, 0, 0, imgTempWidth, imgTempHeight);
 
                 flagGraphics.DrawImage(imgQRCode, imgMargin, imgMargin);
                 flagGraphics.Dispose();
@@ -147,13 +150,16 @@ namespace QRGenerator
             }
             catch (Exception exp)
             {
-                // Every failure while reading, encoding or saving ends up here, printed as the
-                // message only; the QR bitmap is still disposed below.
+                // Every failure while reading, encoding or saving ends up here: the message is
+                // printed, the exit code tells the caller, and the bitmaps are still disposed below.
                 Console.Error.WriteLine(exp.Message);
+                Environment.ExitCode = 1;
             }
 
             if (imgQRCode != null)
                 imgQRCode.Dispose();
+            if (imgQRConMargin != null)
+                imgQRConMargin.Dispose();
             encoder = null;
         } //QRCode
 
