@@ -39,7 +39,7 @@ namespace QRGenerator
                         switch (args[2])
                         {
                             case "8": bitImageDepth = 8L; break;
-                            case "16": bitImageDepth = 16; break;
+                            case "16": bitImageDepth = 16L; break;
                             case "32": bitImageDepth = 32L; break;
                             default: bitImageDepth = 24L; break;
                         }
@@ -99,7 +99,7 @@ namespace QRGenerator
                 Console.WriteLine("Generando QR");
                 imgQRCode = encoder.Encode(encodedUrlQR, Encoding.UTF8);
 
-                //Paso 2: Crear un espacio en blanco y copiar el QR dentro en el centro
+                //Crear un espacio en blanco y copiar el QR dentro en el centro
                 int imgMargin = imgQRCode.Width / 20;  //Calculo de la cant de margin en pixeles para reservar un espacio de 1/20 (5%) del tamaño de la imagen
 
                 int imgTempWidth = imgQRCode.Width + (imgMargin * 2);   //Se agrega un margin de 1/20 para cada lado.
@@ -108,7 +108,7 @@ namespace QRGenerator
                 imgQRConMargin = new Bitmap(imgTempWidth, imgTempHeight);
 
                 //Pintar un rectángulo blanco en la imagen
-                Graphics flagGraphics = Graphics.FromImage((Image)imgQRConMargin);
+                Graphics flagGraphics = Graphics.FromImage(imgQRConMargin);
                 Color flagColor = System.Drawing.Color.White;
                 // The new bitmap starts transparent, so it is filled white before the QR is drawn
                 // at the margin offset.
@@ -150,8 +150,8 @@ namespace QRGenerator
             }
             catch (Exception exp)
             {
-                // Every failure while reading, encoding or saving ends up here: the message is
-                // printed, the exit code tells the caller, and the bitmaps are still disposed below.
+                // Every failure while reading, encoding or saving ends up here, printed as the
+                // message; the exit code tells the caller, and the bitmaps are still disposed below.
                 Console.Error.WriteLine(exp.Message);
                 Environment.ExitCode = 1;
             }
