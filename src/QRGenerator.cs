@@ -108,15 +108,15 @@ namespace QRGenerator
                 imgQRConMargin = new Bitmap(imgTempWidth, imgTempHeight);
 
                 //Pintar un rectángulo blanco en la imagen
-                Graphics flagGraphics = Graphics.FromImage(imgQRConMargin);
-                Color flagColor = System.Drawing.Color.White;
+                Graphics marginGraphics = Graphics.FromImage(imgQRConMargin);
+                Color marginColor = System.Drawing.Color.White;
                 // The new bitmap starts transparent, so it is filled white before the QR is drawn
                 // at the margin offset.
-                using (SolidBrush flagBrush = new SolidBrush(flagColor))
-                    flagGraphics.FillRectangle(flagBrush, 0, 0, imgTempWidth, imgTempHeight);
+                using (SolidBrush marginBrush = new SolidBrush(marginColor))
+                    marginGraphics.FillRectangle(marginBrush, 0, 0, imgTempWidth, imgTempHeight);
 
-                flagGraphics.DrawImage(imgQRCode, imgMargin, imgMargin);
-                flagGraphics.Dispose();
+                marginGraphics.DrawImage(imgQRCode, imgMargin, imgMargin);
+                marginGraphics.Dispose();
 
                 string filename = System.IO.Path.GetFileNameWithoutExtension(ruta);
 
@@ -136,15 +136,15 @@ namespace QRGenerator
 
                 //Encode de la imagen
                 Console.WriteLine("Almacenando archivo.");
-                var encoder2 = System.Drawing.Imaging.Encoder.ColorDepth;
+                var colorDepthEncoder = System.Drawing.Imaging.Encoder.ColorDepth;
                 var encoderParams = new EncoderParameters(1);
 
-                var tmpEncParam = new EncoderParameter(encoder2, bitImageDepth);
-                encoderParams.Param[0] = tmpEncParam;
+                var colorDepthParam = new EncoderParameter(colorDepthEncoder, bitImageDepth);
+                encoderParams.Param[0] = colorDepthParam;
                 // Returns null when no installed encoder has this MIME type.
-                ImageCodecInfo jpgEncoder = GetEncoderInfo(expectedMime);
+                ImageCodecInfo imageEncoder = GetEncoderInfo(expectedMime);
 
-                imgQRConMargin.Save(filePath2Save, jpgEncoder, encoderParams);
+                imgQRConMargin.Save(filePath2Save, imageEncoder, encoderParams);
 
                 Console.WriteLine("El proceso finalizó correctamente.");
             }
